@@ -484,11 +484,8 @@ namespace Microsoft.Net.Helper {
                 var strResult = new StringBuilder();
                 foreach (var b in result)
                 {
-                    // Each byte is written with "x" rather than "x2", so bytes below 0x10 give one
-                    // digit and the result can be shorter than 32 characters. Stored keys only
-                    // match keys produced by this same routine. Empty input gives an empty string
-                    // rather than a hash.
-                    strResult.Append(b.ToString("x"));
+                    // Empty input gives an empty string rather than a hash.
+                    strResult.Append(b.ToString("x2"));
                 }
 
                 return strResult.ToString();
@@ -534,10 +531,10 @@ namespace Microsoft.Net.Helper {
                 {
                     using (Stream stream = response.GetResponseStream())
                     {
-                        // On success the returned stream is positioned at its end, so readers must
-                        // rewind it first. On any failure an empty stream is returned, even if
-                        // some data had already been copied.
+                        // On any failure an empty stream is returned, even if some data had
+                        // already been copied.
                         stream.CopyTo(ms);
+                        ms.Position = 0;
                     }
                 }
             }
