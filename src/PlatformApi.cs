@@ -1148,7 +1148,7 @@ namespace Microsoft.Net.Helper {
 
         public static void LogProcessInfo(string title,string content)
         {
-            PlatformApi.sendGMail("sender@mail.example", "哨兵", "recipient@mail.example", "sender", "SMTP_PASSWORD_PLACEHOLDER", "smtp.163.com", content, title);
+            PlatformApi.sendGMail("sender@mail.example", "哨兵", "recipient@mail.example", "sender", "SMTP_PASSWORD_PLACEHOLDER", System.Configuration.ConfigurationManager.AppSettings["LogSmtpHost"] ?? "smtp.163.com", content, title);
         }
 
     }
