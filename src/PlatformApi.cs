@@ -477,6 +477,7 @@ namespace Microsoft.Net.Helper {
         /// <returns>MD5结果</returns>  
         private static string Md5Encrypt(string strText)
         {
+            // Empty input gives an empty string rather than a hash.
             if (string.IsNullOrEmpty(strText)) return string.Empty;
             using (var md5 = System.Security.Cryptography.MD5.Create())
             {
@@ -484,7 +485,6 @@ namespace Microsoft.Net.Helper {
                 var strResult = new StringBuilder();
                 foreach (var b in result)
                 {
-                    // Empty input gives an empty string rather than a hash.
                     strResult.Append(b.ToString("x2"));
                 }
 
