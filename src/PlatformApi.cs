@@ -589,10 +589,12 @@ namespace Microsoft.Net.Helper {
         /// cannot wait on it or stop it.
         /// </summary>
         public static void startProcess(string path) {
-            Process process = new Process();//创建进程对象
-            process.StartInfo.FileName = path;// 可执行文件全路径  
-            process.StartInfo.Arguments = "";//运行参数  
-            process.Start();/*启动进程*/
+            using (Process process = new Process())//创建进程对象
+            {
+                process.StartInfo.FileName = path;// 可执行文件全路径  
+                process.StartInfo.Arguments = "";//运行参数  
+                process.Start();/*启动进程*/
+            }
         }
 
         public static int GetChunkedPage(string url, Encoding encoding, out string pageHtml, string userAgent)
@@ -636,8 +638,8 @@ namespace Microsoft.Net.Helper {
                     }
                     if (isNewMethod)
                     {
-                        // Deflate is offered in Accept-Encoding, but only gzip is decompressed.
-                        // Any other encoding is read as it was sent.
+                        // gzip and deflate (zlib data) are decompressed. Any other encoding is
+                        // read as it was sent.
                         if (webResponse.ContentEncoding == "gzip")
                         {
                             using (GZipStream gzip = new GZipStream(webResponse.GetResponseStream(), CompressionMode.Decompress))
@@ -647,6 +649,20 @@ namespace Microsoft.Net.Helper {
                                     pageHtml = srGB2312.ReadToEnd();
                                 }
                              }
+                        }
+                        else if (webResponse.ContentEncoding == "deflate")
+                        {
+                            Stream zlib = webResponse.GetResponseStream();
+                            // Skip the two-byte zlib header in front of the deflate data.
+                            zlib.ReadByte();
+                            zlib.ReadByte();
+                            using (DeflateStream deflate = new DeflateStream(zlib, CompressionMode.Decompress))
+                            {
+                                using (StreamReader srGB2312 = new StreamReader(deflate, encoding))
+                                {
+                                    pageHtml = srGB2312.ReadToEnd();
+                                }
+                            }
                         }
                         else
                         {
@@ -1132,18 +1148,22 @@ namespace Microsoft.Net.Helper {
         /// <param name="title"></param>
         public static void sendGMail(string from, string fromname, string to, string pid, string pwd, string sm, string viewHtml, string title)
         {
-            MailMessage message = new MailMessage();
-            message.From = new MailAddress(from, fromname);// from;
-            message.To.Add(new MailAddress(to));// to
-            message.Subject = title;
-            // The body is sent as a single HTML view in UTF-8.
-            AlternateView plainView = AlternateView.CreateAlternateViewFromString(viewHtml, Encoding.UTF8, "text/html");
-            //将邮件正文添加到邮件内容视图中
-            message.AlternateViews.Add(plainView);
-            SmtpClient client = new SmtpClient(sm);
-            client.Credentials = new NetworkCredential(pid, pwd);// username, password
-            // Send errors from SmtpClient propagate to the caller.
-            client.Send(message);
+            using (MailMessage message = new MailMessage())
+            {
+                message.From = new MailAddress(from, fromname);// from;
+                message.To.Add(new MailAddress(to));// to
+                message.Subject = title;
+                // The body is sent as a single HTML view in UTF-8.
+                AlternateView plainView = AlternateView.CreateAlternateViewFromString(viewHtml, Encoding.UTF8, "text/html");
+                //将邮件正文添加到邮件内容视图中
+                message.AlternateViews.Add(plainView);
+                using (SmtpClient client = new SmtpClient(sm))
+                {
+                    client.Credentials = new NetworkCredential(pid, pwd);// username, password
+                    // Send errors from SmtpClient propagate to the caller.
+                    client.Send(message);
+                }
+            }
         }
 
         public static void LogProcessInfo(string title,string content)

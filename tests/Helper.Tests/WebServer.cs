@@ -9,7 +9,7 @@ using System.Threading;
 namespace Helper.Tests {
 
     /// <summary>
-    /// An HttpListener on 127.0.0.1 that answers /plain, /gzip, /file and /upload, and 404 for
+    /// An HttpListener on 127.0.0.1 that answers /plain, /gzip, /deflate (zlib format), /file and /upload, and 404 for
     /// anything else. It keeps the last upload's body and Cookie header.
     /// </summary>
     public class WebServer : IDisposable {
@@ -70,6 +70,25 @@ namespace Helper.Tests {
                     }
                     body = zipped.ToArray();
                     context.Response.AddHeader("Content-Encoding", "gzip");
+                    break;
+                case "/deflate":
+                    byte[] text = Encoding.UTF8.GetBytes("deflate 页面");
+                    MemoryStream packed = new MemoryStream();
+                    packed.WriteByte(0x78);
+                    packed.WriteByte(0x9C);
+                    using (DeflateStream deflate = new DeflateStream(packed, CompressionMode.Compress, true))
+                    {
+                        deflate.Write(text, 0, text.Length);
+                    }
+                    uint a = 1, b = 0;
+                    foreach (byte x in text)
+                    {
+                        a = (a + x) % 65521;
+                        b = (b + a) % 65521;
+                    }
+                    packed.Write(new[] { (byte)(b >> 8), (byte)b, (byte)(a >> 8), (byte)a }, 0, 4);
+                    body = packed.ToArray();
+                    context.Response.AddHeader("Content-Encoding", "deflate");
                     break;
                 case "/file":
                     body = FileBytes;

@@ -21,12 +21,14 @@ namespace Helper.Tests {
         }
 
         [Fact]
-        public void PageIsFetchedPlainOrGzip() {
+        public void PageIsFetchedPlainGzipOrDeflate() {
             string page;
             Assert.Equal(0, PlatformApi.GetChunkedPage(server.Prefix + "plain", Encoding.UTF8, out page, ""));
             Assert.Equal("plain 页面", page);
             Assert.Equal(0, PlatformApi.GetChunkedPage(server.Prefix + "gzip", Encoding.UTF8, out page, ""));
             Assert.Equal("gzip 页面", page);
+            Assert.Equal(0, PlatformApi.GetChunkedPage(server.Prefix + "deflate", Encoding.UTF8, out page, ""));
+            Assert.Equal("deflate 页面", page);
         }
 
         [Fact]
