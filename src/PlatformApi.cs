@@ -600,7 +600,7 @@ namespace Microsoft.Net.Helper {
         public static int GetChunkedPage(string url, Encoding encoding, out string pageHtml, string userAgent)
         {
             // This always takes the isNewMethod path with no proxy.
-            return getetChunkedPage(url, encoding, out pageHtml, 0, string.Empty, 0, userAgent, true);
+            return getChunkedPage(url, encoding, out pageHtml, 0, string.Empty, 0, userAgent, true);
         }
 
         /// <summary>  
@@ -608,7 +608,7 @@ namespace Microsoft.Net.Helper {
         /// </summary>  
         /// <param name="url">网页的地址</param>  
         /// <returns>网页的源代码</returns>
-        private static int getetChunkedPage(string url, Encoding encoding, out string pageHtml, int kind, string proxyIp, int port, string userAgent, bool isNewMethod)
+        private static int getChunkedPage(string url, Encoding encoding, out string pageHtml, int kind, string proxyIp, int port, string userAgent, bool isNewMethod)
         {
             // Returns 0 on success, or -1 with the exception message placed in pageHtml, so
             // pageHtml cannot tell a page from an error without the return value.
