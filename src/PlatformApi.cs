@@ -644,9 +644,9 @@ namespace Microsoft.Net.Helper {
                         {
                             using (GZipStream gzip = new GZipStream(webResponse.GetResponseStream(), CompressionMode.Decompress))
                             {
-                                using (StreamReader srGB2312 = new StreamReader(gzip, encoding))
+                                using (StreamReader reader = new StreamReader(gzip, encoding))
                                 {
-                                    pageHtml = srGB2312.ReadToEnd();
+                                    pageHtml = reader.ReadToEnd();
                                 }
                              }
                         }
@@ -658,17 +658,17 @@ namespace Microsoft.Net.Helper {
                             zlib.ReadByte();
                             using (DeflateStream deflate = new DeflateStream(zlib, CompressionMode.Decompress))
                             {
-                                using (StreamReader srGB2312 = new StreamReader(deflate, encoding))
+                                using (StreamReader reader = new StreamReader(deflate, encoding))
                                 {
-                                    pageHtml = srGB2312.ReadToEnd();
+                                    pageHtml = reader.ReadToEnd();
                                 }
                             }
                         }
                         else
                         {
-                            using (StreamReader srGB2312 = new StreamReader(webResponse.GetResponseStream(), encoding))
+                            using (StreamReader reader = new StreamReader(webResponse.GetResponseStream(), encoding))
                             {
-                                pageHtml = srGB2312.ReadToEnd();
+                                pageHtml = reader.ReadToEnd();
                             }
                         }
                     }
@@ -683,17 +683,17 @@ namespace Microsoft.Net.Helper {
                         {
                             using (GZipStream gzip = new GZipStream(webResponse.GetResponseStream(), CompressionMode.Decompress))
                             {
-                                using (StreamReader srGB2312 = new StreamReader(gzip, encoding))
+                                using (StreamReader reader = new StreamReader(gzip, encoding))
                                 {
-                                    pageHtml = srGB2312.ReadToEnd();
+                                    pageHtml = reader.ReadToEnd();
                                 }
                             }
                         }
                         else
                         {
-                            using (StreamReader srGB2312 = new StreamReader(webResponse.GetResponseStream(), encoding))
+                            using (StreamReader reader = new StreamReader(webResponse.GetResponseStream(), encoding))
                             {
-                                pageHtml = srGB2312.ReadToEnd();
+                                pageHtml = reader.ReadToEnd();
                             }
                         }
                     }
@@ -1121,9 +1121,9 @@ namespace Microsoft.Net.Helper {
                             cookies.Add(c);
                         }
                     }
-                    using (StreamReader srGB2312 = new StreamReader(webResponse.GetResponseStream(), encoding))
+                    using (StreamReader reader = new StreamReader(webResponse.GetResponseStream(), encoding))
                     {
-                        code = srGB2312.ReadToEnd();                       
+                        code = reader.ReadToEnd();                       
                     }
                 }
             }
