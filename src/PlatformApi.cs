@@ -249,8 +249,7 @@ namespace Microsoft.Net.Helper {
         private static String serializerModel(object model) {
             JavaScriptSerializer jss = new JavaScriptSerializer();
             jss.MaxJsonLength = Int32.MaxValue;
-            string value = jss.Serialize(model);
-            return value;
+            return jss.Serialize(model);
         }
 
         private static string protectCookieValue(string value, string purpose) {
@@ -313,8 +312,7 @@ namespace Microsoft.Net.Helper {
         private static T deSerializerModel<T>(string str) where T : new() {
             JavaScriptSerializer jss = new JavaScriptSerializer();
             jss.MaxJsonLength = Int32.MaxValue;
-            T t = jss.Deserialize<T>(str);
-            return t;
+            return jss.Deserialize<T>(str);
         }
 
 
@@ -426,7 +424,7 @@ namespace Microsoft.Net.Helper {
                                     foreach (string temp in temps)
                                     {
                                         string tempvalue = match.Groups[Convert.ToInt32(temp)].Value.Trim();
-                                        if (vvs.Length == 3 && !string.IsNullOrEmpty(vvs[2]) && !string.IsNullOrEmpty(tempvalue.ToString()))
+                                        if (vvs.Length == 3 && !string.IsNullOrEmpty(vvs[2]) && !string.IsNullOrEmpty(tempvalue))
                                         {
                                             value += string.Format(vvs[2], tempvalue);
                                         }
@@ -450,7 +448,7 @@ namespace Microsoft.Net.Helper {
                                     foreach (string temp in temps)
                                     {
                                         string tempvalue = match.Groups[Convert.ToInt32(temp)].Value.Trim();
-                                        if (vvs.Length == 3 && !string.IsNullOrEmpty(vvs[2]) && !string.IsNullOrEmpty(tempvalue.ToString()))
+                                        if (vvs.Length == 3 && !string.IsNullOrEmpty(vvs[2]) && !string.IsNullOrEmpty(tempvalue))
                                         {
                                             value += string.Format(vvs[2], tempvalue);
                                         }
@@ -807,7 +805,7 @@ namespace Microsoft.Net.Helper {
                                 foreach (string temp in temps)
                                 {
                                     string tempvalue = match.Groups[Convert.ToInt32(temp)].Value.Trim();
-                                    if (vvs.Length == 3 && !string.IsNullOrEmpty(vvs[2]) && !string.IsNullOrEmpty(tempvalue.ToString()))
+                                    if (vvs.Length == 3 && !string.IsNullOrEmpty(vvs[2]) && !string.IsNullOrEmpty(tempvalue))
                                     {
                                         value += string.Format(vvs[2], tempvalue);
                                     }
@@ -833,7 +831,7 @@ namespace Microsoft.Net.Helper {
                                 foreach (string temp in temps)
                                 {
                                     string tempvalue = match.Groups[Convert.ToInt32(temp)].Value.Trim();
-                                    if (vvs.Length == 3 && !string.IsNullOrEmpty(vvs[2]) && !string.IsNullOrEmpty(tempvalue.ToString()))
+                                    if (vvs.Length == 3 && !string.IsNullOrEmpty(vvs[2]) && !string.IsNullOrEmpty(tempvalue))
                                     {
                                         value += string.Format(vvs[2], tempvalue);
                                     }
@@ -953,7 +951,7 @@ namespace Microsoft.Net.Helper {
                                     foreach (string temp in temps)
                                     {
                                         string tempvalue = match.Groups[Convert.ToInt32(temp)].Value.Trim();
-                                        if (vvs.Length == 3 && !string.IsNullOrEmpty(vvs[2]) && !string.IsNullOrEmpty(tempvalue.ToString()))
+                                        if (vvs.Length == 3 && !string.IsNullOrEmpty(vvs[2]) && !string.IsNullOrEmpty(tempvalue))
                                         {
                                             // In this overload the format receives cityUrlPrefix
                                             // as {0} and the group value as {1}. Formats written
@@ -983,7 +981,7 @@ namespace Microsoft.Net.Helper {
                                     foreach (string temp in temps)
                                     {
                                         string tempvalue = match.Groups[Convert.ToInt32(temp)].Value.Trim();
-                                        if (vvs.Length == 3 && !string.IsNullOrEmpty(vvs[2]) && !string.IsNullOrEmpty(tempvalue.ToString()))
+                                        if (vvs.Length == 3 && !string.IsNullOrEmpty(vvs[2]) && !string.IsNullOrEmpty(tempvalue))
                                         {
                                             value += string.Format(vvs[2], cityUrlPrefix, tempvalue);
                                         }
