@@ -1078,17 +1078,17 @@ namespace Microsoft.Net.Helper {
             formData = encoding.GetBytes(formEnd);
             requestStream.Write(formData, 0, formData.Length);
             webRequest.ContentLength = requestStream.Length;
-            CookieContainer list = new CookieContainer();
+            CookieContainer cookieContainer = new CookieContainer();
             // cookies is a ref argument and must not be null. Cookies set by the response for the
             // scheme and host of url are added back into it.
             if (cookies.Count > 0)
             {
                 foreach (Cookie c in cookies)
                 {
-                    list.Add(c);
+                    cookieContainer.Add(c);
                 }
             }
-            webRequest.CookieContainer = list;
+            webRequest.CookieContainer = cookieContainer;
             webRequest.AllowAutoRedirect = true;
             // Failures while connecting or writing the body happen outside the try and propagate
             // to the caller. Only response errors are reported through error, with an empty string
@@ -1111,7 +1111,7 @@ namespace Microsoft.Net.Helper {
                     string u = urls[0] + "//";
                     string[] urls1 = urls[1].Split(new char[]{'/'},StringSplitOptions.RemoveEmptyEntries);
                     u += urls1[0];
-                    var cl = list.GetCookies(new Uri(u));
+                    var cl = cookieContainer.GetCookies(new Uri(u));
                     if (cl.Count > 0)
                     {
                         foreach (Cookie c in cl)
